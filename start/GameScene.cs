@@ -20,7 +20,8 @@ public class GameScene
     private GameObject itsSolverPanel;
     private SpriteRenderer itsResult;
     private bool isResultSeen;
-    private float itsFrameRate;
+    private int itsFrames;
+    private float itsSince;
 
 
     public GameScene()
@@ -119,6 +120,7 @@ public class GameScene
         theSlowArea.AddComponent<BoxCollider2D>().size = new Vector2(3, 0.5f);
         theSlowArea.AddComponent<SlowAreaProbe>().itsHost = theSolver;
 
+        itsSince = Time.realtimeSinceStartup;
         EngineLoop.Load();
         Settle(0);
 
@@ -145,17 +147,17 @@ public class GameScene
                 EngineLoop.Frame();
                 return true;
             case "press":
-                Button thePressed = Usable<Button>(theName);
-                thePressed?.onClick.Invoke();
+                Button thePressed = Find<Button>(theName);
+                if (IsUsable(thePressed)) thePressed.onClick.Invoke();
                 return null != thePressed;
             case "toggle":
-                Toggle theToggle = Usable<Toggle>(theName);
-                if (null != theToggle) theToggle.isOn = !theToggle.isOn;
+                Toggle theToggle = Find<Toggle>(theName);
+                if (IsUsable(theToggle)) theToggle.isOn = !theToggle.isOn;
                 return null != theToggle;
             case "slide":
-                Slider theSlider = Usable<Slider>("Speed");
-                if (!float.TryParse(theName, out theNumber) || null == theSlider) return false;
-                theSlider.value = theNumber;
+                Slider theSlider = Find<Slider>("Speed");
+                if (!float.TryParse(theName, out theNumber)) return false;
+                if (IsUsable(theSlider)) theSlider.value = theNumber;
                 return true;
             case "keys":
                 if (!theWords.Skip(1).All(theKey => Enum.TryParse(theKey, out KeyCode _))) return false;
@@ -183,6 +185,8 @@ public class GameScene
     public string Command(string theLine)
     {
 
+        itsFrames = 0;
+        itsSince = Time.realtimeSinceStartup;
         if (!Do(theLine)) return "? commands: click N [right], press NAME, toggle NAME, slide V, keys K..., hover NAME|none, wait SECONDS\n";
         Settle(0.3f);
         return Screen();
@@ -229,16 +233,14 @@ public class GameScene
     public void RunFor(float theSeconds)
     {
 
-        float theStart = Time.realtimeSinceStartup;
-        int theFrames = 0;
+        float theEnd = Time.realtimeSinceStartup + theSeconds;
         do
         {
             EngineLoop.Frame();
-            theFrames++;
+            itsFrames++;
             isResultSeen |= itsResult.enabled;
             Thread.Sleep(10);
-        } while (!EngineLoop.isQuitting && Time.realtimeSinceStartup < theStart + theSeconds);
-        itsFrameRate = theFrames / (Time.realtimeSinceStartup - theStart);
+        } while (!EngineLoop.isQuitting && Time.realtimeSinceStartup < theEnd);
 
     }
 
@@ -270,7 +272,7 @@ public class GameScene
         isResultSeen = false;
 
         foreach (GameObject theRoot in itsRoots) Print(theRoot, "", theScreen);
-        theScreen.AppendLine("frames per second: " + itsFrameRate.ToString("0.0"));
+        theScreen.AppendLine("frames per second: " + (itsFrames / (Time.realtimeSinceStartup - itsSince)).ToString("0.0"));
         return theScreen.ToString();
 
     }
@@ -295,11 +297,21 @@ public class GameScene
     }
 
 
-    private T Usable<T>(string theName) where T : Selectable
+    private T Find<T>(string theName)
     {
 
-        T theControl = itsControls.TryGetValue(theName, out GameObject theObject) ? theObject.GetComponent<T>() : null;
-        return (null != theControl && theControl.interactable && theObject.activeInHierarchy) ? theControl : null;
+        return itsControls.TryGetValue(theName, out GameObject theObject) ? theObject.GetComponent<T>() : default;
+
+    }
+
+
+    /// <summary>
+    /// A pointer reaches only a control that shows and is interactable.
+    /// </summary>
+    private static bool IsUsable(Selectable theControl)
+    {
+
+        return null != theControl && theControl.interactable && theControl.gameObject.activeInHierarchy;
 
     }
 
