@@ -22,8 +22,9 @@ public class MouseClickDispatcher : MonoBehaviour {
 			for(int i = 0; i < 2; i++) {
 				if(Input.GetMouseButtonDown(i)) {
 					Collider2D theCollider = Physics2D.OverlapPoint(Camera.main.ScreenToWorldPoint(Input.mousePosition));
-					if(theCollider != null && theCollider.GetComponent<TurnButtonAction>() != null) {
-						theCollider.GetComponent<TurnButtonAction>().Click(i);
+					TurnButtonAction theButton = (theCollider != null) ? theCollider.GetComponent<TurnButtonAction>() : null;
+					if(theButton != null) {
+						theButton.Click(i);
 					}
 				}
 			}
