@@ -53,8 +53,6 @@ public class GameRotatorMotor : MonoBehaviour {
 		float theStartTime = Time.time;
 		float t = 0;
 		float theStartAngle = itsTransform.localEulerAngles.z;
-		// This z offset is never undone here, so each turn moves the rotator another 0.1 along its
-		// local z.
 		itsTransform.Translate(-0.1f * Vector3.forward);	// receding Z position while turning
 		yield return null;
 		t = Time.time - theStartTime;
@@ -65,6 +63,8 @@ public class GameRotatorMotor : MonoBehaviour {
 			yield return null;
 			t = Time.time - theStartTime;
 		}
+		itsTransform.localEulerAngles = new Vector3(0, 0, theStartAngle + (isReverse ? 90 : -90));
+		itsTransform.Translate(0.1f * Vector3.forward);
 		// Releases children from the highest index down so the indexes stay valid. This takes the
 		// last four children, so it assumes the rotator has no other children.
 		for(int i = 3; 0 <= i; i--) {

@@ -80,6 +80,10 @@ public class GameTests
         Assert.Equal(1, Count(theScreen, "sound: TileStop"));
         Assert.Equal("302415678", Pref("UserPrefs_Status1"));
         Assert.Equal("110110000", Pref("UserPrefs_Status2"));
+        // The rotator ends a whole quarter turn round, back at its own depth.
+        Transform theRotator = Physics2D.OverlapPoint(new Vector2(-0.5f, 0.5f)).transform.parent.Find("GameRotator_0");
+        Assert.Equal(270f, theRotator.localEulerAngles.z, 3);
+        Assert.Equal(0f, theRotator.position.z, 3);
 
         theScreen = Run(theScene, "click 3 right");
         Assert.Equal("4/1 1/1 3/0 5/1 6/3 9/3 7/0 2/0 8/3", Board(theScreen));
