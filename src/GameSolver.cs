@@ -127,14 +127,13 @@ public class GameSolver : MonoBehaviour
 
 
         // At most 16 levels; the loop stops early once a level adds no new states.
-        for (int theIndexG = 0; theIndexG < 16; theIndexG++)
+        for (int theIndexG = 0; theIndexG < 15; theIndexG++)
         {
 
             Dictionary<long, byte>.KeyCollection theKeys = itsGameSpace[theIndexG].Keys;
 
             int theIndexN = theIndexG + 1;
 
-            // When theIndexG is 15 this writes index 16 of a 16-slot array.
             itsGameSpace[theIndexN] = new Dictionary<long, byte>();
 
             foreach (long theKey in theKeys)
@@ -311,7 +310,7 @@ public class GameSolver : MonoBehaviour
         itsGameSpace[0].Add(ToKey(), 9);
 
 
-        for (int theIndexG = 0; theIndexG < 16; theIndexG++)
+        for (int theIndexG = 0; theIndexG < 15; theIndexG++)
         {
 
             Dictionary<long, byte>.KeyCollection theKeys = itsGameSpace[theIndexG].Keys;
@@ -433,6 +432,9 @@ public class GameSolver : MonoBehaviour
         itsWorkTime = itsEndTime - itsStartTime;
 
         if (Application.isEditor) print("BgSolver: End at " + itsEndTime + " (" + itsWorkTime + ")");
+
+        // A search that threw leaves the map incomplete: drop it rather than report READY.
+        if (null != theArgs.Error) { itsGameSpace = null; itsPhase = enumSolverPhase.INIT; return; }
 
 
         itsPhase = enumSolverPhase.READY;
