@@ -545,7 +545,7 @@ public class GameSolver : MonoBehaviour
     public (int, int) FindPath(long theKey)
     {
 
-        int theLevel, theRotation = 9;
+        int theLevel, theMove = 9;
 
         for (theLevel = 14; 0 <= theLevel; theLevel--)
         {
@@ -553,7 +553,7 @@ public class GameSolver : MonoBehaviour
             if (itsGameSpace[theLevel].ContainsKey(theKey))
             {
 
-                theRotation = itsGameSpace[theLevel][theKey];
+                theMove = itsGameSpace[theLevel][theKey];
                 break;
 
             }
@@ -561,7 +561,7 @@ public class GameSolver : MonoBehaviour
         }
 
 
-        return (theLevel, theRotation);
+        return (theLevel, theMove);
 
     }
 
