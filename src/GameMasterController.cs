@@ -458,13 +458,13 @@ public class GameMasterController : MonoBehaviour {
 		// Each pass takes one move only if the solver's distance equals the step count j; a state
 		// more than 15 moves away, or an unexpected distance, leaves the board partly solved.
 		for(int j = 15; 0 < j; j--) {
-			int x = 0;
-			int y = 0;
+			int theTileKey = 0;
+			int theRotationKey = 0;
 			for(int i = 0; i < 9; i++) {
-				x = x * 10 + itsTileTable[i];
-				y = y * 10 + itsRotationTable[i];
+				theTileKey = theTileKey * 10 + itsTileTable[i];
+				theRotationKey = theRotationKey * 10 + itsRotationTable[i];
 			}
-			var (dist, best) = itsSolver.FindPath(x, y);
+			var (dist, best) = itsSolver.FindPath(theTileKey, theRotationKey);
 			if(dist == j) {
 				itsPivot = best % 4;
 				itsTarget0 = (itsOffsetTable[itsPivot] + itsOffsetTable[0]);
@@ -493,20 +493,20 @@ public class GameMasterController : MonoBehaviour {
 	/// fits in an int.
 	/// </summary>
 	void SettleStatus(bool theSaveFlag) {
-		int x = 0;
-		int y = 0;
+		int theTileKey = 0;
+		int theRotationKey = 0;
 		for(int i = 0; i < 9; i++) {
-			x = x * 10 + itsTileTable[i];
-			y = y * 10 + itsRotationTable[i];
+			theTileKey = theTileKey * 10 + itsTileTable[i];
+			theRotationKey = theRotationKey * 10 + itsRotationTable[i];
 		}
 		if(theSaveFlag) {
-			PlayerPrefs.SetInt("UserPrefs_Status1", x);
-			PlayerPrefs.SetInt("UserPrefs_Status2", y);
+			PlayerPrefs.SetInt("UserPrefs_Status1", theTileKey);
+			PlayerPrefs.SetInt("UserPrefs_Status2", theRotationKey);
 		}
 		if(isSolverReady) {
 			// test steps to solve
 			if(itsHintToggle.isOn) {
-				var (dist, best) = itsSolver.FindPath(x, y);
+				var (dist, best) = itsSolver.FindPath(theTileKey, theRotationKey);
 				string s;
 				// Distance 0 means solved and shows "---"; a negative distance shows "?".
 				if(0 < dist) {
