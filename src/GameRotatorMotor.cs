@@ -30,8 +30,8 @@ public class GameRotatorMotor : MonoBehaviour {
 		isBusy = true;
 		itsTurnDelay = theDelay;
 		// Parenting the four tiles to the rotator lets a single rotation carry them all.
-		foreach(var i in theTargets) {
-			i.parent = itsTransform;
+		foreach(var theTarget in theTargets) {
+			theTarget.parent = itsTransform;
 		}
 		StartCoroutine("TurnSequence", false);
 	}
@@ -39,8 +39,8 @@ public class GameRotatorMotor : MonoBehaviour {
 	public void TurnLeft(Transform[] theTargets, float theDelay) {
 		isBusy = true;
 		itsTurnDelay = theDelay;
-		foreach(var i in theTargets) {
-			i.parent = itsTransform;
+		foreach(var theTarget in theTargets) {
+			theTarget.parent = itsTransform;
 		}
 		StartCoroutine("TurnSequence", true);
 	}
